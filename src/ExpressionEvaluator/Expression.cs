@@ -326,7 +326,7 @@ namespace ExpressionEvaluator
         }
 
         /// <summary>
-        /// Number parses with the current culture, so this assumes ',' is its decimal mark.
+        /// Number parses with ',' as the decimal mark, whatever the culture.
         /// </summary>
         private static string removeDelimitersAndDots(string str)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace ExpressionEvaluator
 {
@@ -93,14 +94,14 @@ namespace ExpressionEvaluator
         }
         
         /// <summary>
-        /// Parses with the current culture; numbers reach here with ',' as the decimal mark.
+        /// Parses with ',' as the decimal mark whatever the culture, as numbers reach here with ','.
         /// Failure throws, and the message is shown to the user.
         /// </summary>
         private double ParseValue(string str)
         {
             double value =0;
             
-            if(double.TryParse(str, out value))
+            if(double.TryParse(str, NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "," }, out value))
             {
                 return value;
             }

@@ -12,11 +12,12 @@ namespace ExpressionEvaluator.Tests
     public class CommandProcessorTests
     {
         /// <summary>
-        /// Runs one command as the console does and returns its result without the echo line.
+        /// Runs one command as the console does, under a culture whose decimal mark is '.', and
+        /// returns its result without the echo line.
         /// </summary>
         private static string Answer(string command)
         {
-            CultureInfo.CurrentCulture = new CultureInfo("pl-PL");
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             string output = CommandProcessor.ProcessCommand(command);
             return output.Substring(output.IndexOf('\n') + 1).TrimEnd('\n');
         }
@@ -53,6 +54,15 @@ namespace ExpressionEvaluator.Tests
             Assert.Equal("14", Answer("2+3*2^2"));
             Assert.Equal("64", Answer("2^3^2"));
             Assert.Equal("-4", Answer("-(1+3)"));
+        }
+
+        [Fact]
+        public void DecimalNumbersAreReadWhateverTheCulture()
+        {
+            Assert.Equal("5", Answer("2.5*2"));
+            Assert.Equal("2.5", Answer("1,5+1"));
+            Assert.Equal("2.5", Answer("y = 2.5"));
+            Assert.Equal("5", Answer("y*2"));
         }
 
         [Fact]
