@@ -248,7 +248,7 @@ namespace ExpressionEvaluator
 
         /// <summary>
         /// Replaces toReplace only where it is not part of a longer name: pi in pi*2, but not in
-        /// pix. text.Replace swaps every copy of the matched text, not just the matched position.
+        /// pix. Only the matched places are replaced, keeping the boundary characters they caught.
         /// </summary>
         private static string ReplaceSingleKeyword(string text, string toReplace, string replacement)
         {
@@ -259,12 +259,7 @@ namespace ExpressionEvaluator
                 Regex pattern = new Regex(@"(^|[^0-9a-zA-Z])" + toReplace + @"([^0-9a-zA-Z]|$)",
                     RegexOptions.IgnoreCase);
 
-                MatchCollection matches = pattern.Matches(text);
-                foreach (Match match in matches)
-                {
-                    string newExpression = match.ToString().Replace(toReplace, replacement);
-                    text = text.Replace(match.ToString(), newExpression);
-                }
+                text = pattern.Replace(text, "${1}" + replacement + "${2}");
             }
             return text;
         }

@@ -96,6 +96,15 @@ namespace ExpressionEvaluator.Tests
         }
 
         [Fact]
+        public void NamesAreNotReplacedInsideLongerNames()
+        {
+            Answer("x = 2");
+            Answer("max = 10");
+
+            Assert.Equal("20", Answer("x*max*1"));
+        }
+
+        [Fact]
         public void ListAndLsShowEachVariable()
         {
             Answer("listed = 7");
