@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -23,8 +24,8 @@ namespace ExpressionEvaluator
             {"pi", "3.141592653589" }
         };
         /// <summary>
-        /// Values are answer.ToString() text, substituted back into later expressions; ans is kept
-        /// here too.
+        /// Values are answer's invariant-culture text, substituted back into later expressions
+        /// whatever the culture; ans is kept here too.
         /// </summary>
         static Dictionary<string, string> variables = new Dictionary<string, string>();
 
@@ -136,7 +137,7 @@ namespace ExpressionEvaluator
             {
                 variables.Remove(key);
             }
-            variables.Add(key, answer.ToString());
+            variables.Add(key, answer.ToString(CultureInfo.InvariantCulture));
         }
         private static void UpdateAns()
         {
@@ -144,7 +145,7 @@ namespace ExpressionEvaluator
             {
                 variables.Remove("ans");
             }
-            variables.Add("ans", answer.ToString());
+            variables.Add("ans", answer.ToString(CultureInfo.InvariantCulture));
         }
 
         private static string Help()

@@ -32,7 +32,7 @@ namespace ExpressionEvaluator
         public Expression(String valueStr)
             : base(removeDelimitersAndDots(valueStr))
         {
-            // Only the counts of '(' and ')' are compared here.
+            // Every ')' must close an earlier '(' and the counts must match.
             if (!AreBracketsEven(valueStr))
             {
                 throw new ArgumentException("Uneven number of brackets.");
@@ -149,6 +149,14 @@ namespace ExpressionEvaluator
             {
                 TokenType tokenType = tokens[i].Type;
 
+                // A value that follows another value with no operator between them would be lost.
+                if ((lastType == TokenType.OPERAND || lastType == TokenType.RIGHT_BRACKET)
+                    && (tokenType == TokenType.OPERAND || tokenType == TokenType.KEYWORD
+                        || tokenType == TokenType.LEFT_BRACKET))
+                {
+                    throw new FormatException("Missing operator.");
+                }
+
                 switch (tokenType)
                 {
                     case TokenType.OPERAND:
@@ -197,7 +205,7 @@ namespace ExpressionEvaluator
                         break;
 
                     case TokenType.LEFT_BRACKET:
-                        // Scans to the matching ')' and relies on one existing. i ends on that
+                        // Scans to the matching ')', which AreBracketsEven ensures. i ends on that
                         // bracket, so the loop's i++ moves past it.
                         int bracketBalance = 1;
                         int begin = i + 1;
@@ -222,6 +230,9 @@ namespace ExpressionEvaluator
                         // Recorded as a right bracket so that an operator after it is binary.
                         tokenType = TokenType.RIGHT_BRACKET;
                         break;
+
+                    case TokenType.ERROR:
+                        throw new FormatException("Unknown character " + tokens[i].ValueStr + ".");
                 }
                 lastType = tokenType;
             }
@@ -371,6 +382,10 @@ namespace ExpressionEvaluator
                 else if (character == ')')
                 {
                     brackets --;
+                    if (brackets < 0)
+                    {
+                        return false;
+                    }
                 }
             }
             if (brackets == 0)

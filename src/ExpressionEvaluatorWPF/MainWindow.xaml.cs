@@ -53,18 +53,18 @@ namespace ExpressionEvaluatorWPF
             {
                 if (commands1.Count > 0)
                 {
-                    // The recalled text is also pushed onto the other stack, so pressing Down
-                    // brings it back.
+                    // The recalled text is also pushed onto the other stack, on top of the newer
+                    // command that Down returns to.
                     commands2.Push(commands1.Peek());
                     tbCommand.Text = commands1.Pop();
                 }
             }
             else if (e.Key == Key.Down)
             {
-                if (commands2.Count > 0)
+                if (commands2.Count > 1)
                 {
-                    commands1.Push(commands2.Peek());
-                    tbCommand.Text = commands2.Pop();
+                    commands1.Push(commands2.Pop());
+                    tbCommand.Text = commands2.Peek();
                 }
             }
         }

@@ -63,6 +63,11 @@ namespace ExpressionEvaluator.Tests
             Assert.Equal("2.5", Answer("1,5+1"));
             Assert.Equal("2.5", Answer("y = 2.5"));
             Assert.Equal("5", Answer("y*2"));
+
+            // Stored under a culture with ',' and a minus sign of its own, read back under another.
+            CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+            CommandProcessor.ProcessCommand("z = -2.5");
+            Assert.Equal("-5", Answer("z*2"));
         }
 
         [Fact]
@@ -136,6 +141,7 @@ namespace ExpressionEvaluator.Tests
             Assert.Equal("Too many = operators", Answer("1=2=3"));
             Assert.Equal("There are no arguments", Answer("y="));
             Assert.Equal("Parsing double error.", Answer("1,2,3"));
+            Assert.Equal("Missing operator.", Answer("2(3)"));
         }
     }
 }
