@@ -62,7 +62,7 @@ namespace ExpressionEvaluator
         {
             Token[] postfix = infixToPostfix(tokens);
             Stack<double> stack = new Stack<double>();
-            double twoOperands;
+            double rightOperand;
 
             foreach (Token token in postfix)
             {
@@ -72,8 +72,8 @@ namespace ExpressionEvaluator
                 }
                 else if (token is Operator)
                 {
-                    twoOperands = stack.Pop();
-                    stack.Push(((Operator)token).Execute(stack.Pop(), twoOperands));
+                    rightOperand = stack.Pop();
+                    stack.Push(((Operator)token).Execute(stack.Pop(), rightOperand));
                 }
             }
             if (!isPositive)
@@ -94,7 +94,7 @@ namespace ExpressionEvaluator
             // No bracket handling is needed here: brackets were already folded into Expression
             // operands.
             Stack<Operator> operatorStack = new Stack<Operator>();
-            Queue<Token> posfixQueue = new Queue<Token>();
+            Queue<Token> postfixQueue = new Queue<Token>();
 
             foreach (Token token in tokensInfix)
             {
@@ -112,7 +112,7 @@ namespace ExpressionEvaluator
                         // 8-3-2 is 3.
                         if (oper.Priority <= operatorStack.Peek().Priority)
                         {
-                            posfixQueue.Enqueue(operatorStack.Pop());
+                            postfixQueue.Enqueue(operatorStack.Pop());
                             continue;
                         }
                         break;
@@ -122,14 +122,14 @@ namespace ExpressionEvaluator
                 }
                 else if (token is Operand)
                 {
-                    posfixQueue.Enqueue(token);
+                    postfixQueue.Enqueue(token);
                 }
             }
             while (operatorStack.Count != 0)
             {
-                posfixQueue.Enqueue(operatorStack.Pop());
+                postfixQueue.Enqueue(operatorStack.Pop());
             }
-            return posfixQueue.ToArray();
+            return postfixQueue.ToArray();
         }
 
         /// <summary>
@@ -400,9 +400,9 @@ namespace ExpressionEvaluator
         /// with no odd divisor up to their square root, and 0 otherwise; zero, one and negatives
         /// give 0.
         /// </summary>
-        private static double IsPrime(double candid)
+        private static double IsPrime(double number)
         {
-            int candidate = (int)candid;
+            int candidate = (int)number;
             if ((candidate & 1) == 0)
             {
                 if (candidate == 2)
