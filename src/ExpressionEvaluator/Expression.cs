@@ -407,26 +407,26 @@ namespace ExpressionEvaluator
             {
                 if (candidate == 2)
                 {
-                    return (double)1;
+                    return 1;
                 }
 
-                return (double)0;
+                return 0;
             }
 
             for (int i = 3; (i * i) <= candidate; i += 2)
             {
                 if ((candidate % i) == 0)
                 {
-                    return (double)0;
+                    return 0;
                 }
             }
             
             if (candidate > 1)
             {
-                return (double)1;
+                return 1;
             }
 
-            return (double)0;
+            return 0;
         }
     }
 }
