@@ -162,7 +162,7 @@ namespace ExpressionEvaluator
         public static string Initialize()
         {
             string text;
-            text = "Expression Evaluator v0.96\n";
+            text = "Expression Evaluator v" + Version + "\n";
             text += "Author: Alex Sample [alex.sample@mail.example]\n";
             text += "Supported operations: + - * / % ^ ";
             foreach (string item in Expression.functions.Keys)
