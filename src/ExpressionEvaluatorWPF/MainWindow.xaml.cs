@@ -21,11 +21,11 @@ namespace ExpressionEvaluatorWPF
         /// <summary>
         /// Older commands; the top is the one Up recalls next.
         /// </summary>
-        private Stack<string> commands1 = new Stack<string>();
+        private Stack<string> olderCommands = new Stack<string>();
         /// <summary>
         /// Commands already stepped past with Up, newest on top; Down walks back through them.
         /// </summary>
-        private Stack<string> commands2 = new Stack<string>();
+        private Stack<string> newerCommands = new Stack<string>();
         public MainWindow()
         {
             InitializeComponent();
@@ -51,20 +51,20 @@ namespace ExpressionEvaluatorWPF
             }
             else if(e.Key == Key.Up)
             {
-                if (commands1.Count > 0)
+                if (olderCommands.Count > 0)
                 {
                     // The recalled text is also pushed onto the other stack, on top of the newer
                     // command that Down returns to.
-                    commands2.Push(commands1.Peek());
-                    tbCommand.Text = commands1.Pop();
+                    newerCommands.Push(olderCommands.Peek());
+                    tbCommand.Text = olderCommands.Pop();
                 }
             }
             else if (e.Key == Key.Down)
             {
-                if (commands2.Count > 1)
+                if (newerCommands.Count > 1)
                 {
-                    commands1.Push(commands2.Pop());
-                    tbCommand.Text = commands2.Peek();
+                    olderCommands.Push(newerCommands.Pop());
+                    tbCommand.Text = newerCommands.Peek();
                 }
             }
         }
@@ -79,12 +79,12 @@ namespace ExpressionEvaluatorWPF
             tbOutput.Text += ExpressionEvaluator.CommandProcessor.ProcessCommand(tbCommand.Text);
             // Return every stepped-past command first, so the history is back in order with the
             // new command on top.
-            while (commands2.Count >= 1)
+            while (newerCommands.Count >= 1)
             {
-                commands1.Push(commands2.Pop());
+                olderCommands.Push(newerCommands.Pop());
             }
             // Pushed even when the text is empty.
-            commands1.Push(tbCommand.Text);
+            olderCommands.Push(tbCommand.Text);
             tbOutput.ScrollToEnd();
             tbCommand.Text = "";            
         }
